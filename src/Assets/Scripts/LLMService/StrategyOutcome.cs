@@ -1,0 +1,7 @@
+public enum StrategyOutcome
+{
+    SUCCESS,
+    FAILURE,
+    NONE_DETECTED,
+    HOSTILE
+}
