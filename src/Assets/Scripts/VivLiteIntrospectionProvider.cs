@@ -70,8 +70,8 @@ public class VivLiteIntrospectionProvider : MonoBehaviour, IIntrospectable
     private void AddBeliefThought(List<ActiveThought> thoughtList, string beliefName, bool isTrue)
     {
         ThoughtCategory category = isTrue
-            ? (positiveBeliefs.Contains(beliefName) ? ThoughtCategory.Positive : ThoughtCategory.Negative)
-            : (positiveBeliefs.Contains(beliefName) ? ThoughtCategory.Negative : ThoughtCategory.Positive);
+            ? (positiveBeliefs.Contains(beliefName) ? ThoughtCategory.PositiveBelief : ThoughtCategory.NegativeBelief)
+            : (positiveBeliefs.Contains(beliefName) ? ThoughtCategory.NegativeBelief : ThoughtCategory.PositiveBelief);
 
         string key = isTrue ? $"belief({beliefName})" : $"belief(NOT_{beliefName})";
 

@@ -8,7 +8,7 @@ public class DecisionMaker : MonoBehaviour
     [Tooltip("ScriptableObject defining Dramatic strategies, thresholds, and assumption requirements.")]
     public Strategies dramaticStrategies;
 
-    public (StrategyOutcome, StrategyOutcome) DetermineOutcome(LLMOutput output, VivLiteCharacterState characterState)
+    public (StrategyOutcome VPOutcome, StrategyOutcome DSOutcome) DetermineOutcome(LLMOutput output, VivLiteCharacterState characterState)
     {
         if (characterState == null || output == null)
         {

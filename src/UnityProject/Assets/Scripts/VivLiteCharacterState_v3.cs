@@ -213,7 +213,7 @@ public class VivLiteCharacterState : MonoBehaviour
             LastDeterminedReactionTrigger = DetermineReactionTrigger(violenceOutcome, dramaticOutcome); 
             if (animatorComponent != null)
             {
-                VivLiteAnimator.EmotionalState animEmotionState = (currentEmotionalState > 0.5f) ? VivLiteAnimator.EmotionalState.HighEmotion : VivLiteAnimator.EmotionalState.LowEmotion;
+                VivLiteAnimator.EmotionalState animEmotionState = (currentEmotionalState > 0.5f) ? VivLiteAnimator.EmotionalState.Agitated : VivLiteAnimator.EmotionalState.Calm;
                 VivLiteAnimator.StanceState animStanceState = VivLiteAnimator.StanceState.Neutral;
                 if (_currentStance != null) {
                     if (_currentStance.stanceName.Equals("Defensive", StringComparison.OrdinalIgnoreCase)) animStanceState = VivLiteAnimator.StanceState.Defensive;
@@ -226,7 +226,7 @@ public class VivLiteCharacterState : MonoBehaviour
                     bool newValue = GetAssumptionValue(kvp.Key);
                     if (kvp.Value != newValue)
                     {
-                        VivLiteAnimator.TransitionDirection direction = newValue ? VivLiteAnimator.TransitionDirection.True_to_False : VivLiteAnimator.TransitionDirection.False_to_True_T1; 
+                        VivLiteAnimator.TransitionDirection direction = newValue ? VivLiteAnimator.TransitionDirection.FalseToTrue : VivLiteAnimator.TransitionDirection.TrueToFalse; 
                         beliefEvents.Add(new VivLiteAnimator.BeliefChangeEvent(kvp.Key, direction));
                     }
                 }
