@@ -1,0 +1,13 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Each test starts the engine stand-in from nothing, as a fresh run of the game would.</summary>
+public abstract class EngineTest : IDisposable
+{
+    protected EngineTest() => Engine.Reset();
+
+    public void Dispose() => Engine.Reset();
+}
