@@ -9,5 +9,5 @@ public abstract class EngineTest : IDisposable
 {
     protected EngineTest() => Engine.Reset();
 
-    public void Dispose() => Engine.Reset();
+    public virtual void Dispose() => Engine.Reset();
 }

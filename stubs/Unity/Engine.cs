@@ -167,7 +167,7 @@ namespace UnityEngine
         /// <summary>Brings each behaviour under go in line with its activation: Awake, OnEnable, OnDisable.</summary>
         internal static void Refresh(GameObject root)
         {
-            if (loading > 0 || root.isAsset || root.destroyed) return;
+            if (loading > 0 || buildingAsset || root.isAsset || root.destroyed) return;
             foreach (Transform t in AllTransforms(root.transform))
             {
                 GameObject go = t.gameObject;

@@ -375,6 +375,7 @@ namespace CharacterAnimation
 
             Vector3 newPos = Vector3.Lerp(currentPos, currentPos + delta, Time.deltaTime * footPlantSpeed);
             newPos.y = Mathf.Lerp(currentPos.y, groundY + footHeightOffset, Time.deltaTime * footPlantSpeed);
+            foot.position = newPos;
         }
 
         public void SetGroundTransform(Transform ground)

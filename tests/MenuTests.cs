@@ -1,0 +1,74 @@
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>Jobs 1, 2 and 18: the main menu, the volume settings and the cursor.</summary>
+public class MenuTests : GameTest
+{
+    [Fact]
+    public void PanelsOpenAndCloseAndMacbethLoadsWithGameMusic()
+    {
+        Start("MainMenuVR");
+        Assert.Null(GameObject.Find("LevelSelectPanel"));
+        Do("click InstructionsButton");
+        Assert.NotNull(GameObject.Find("InstructionsPanel"));
+        Do("click InstructionsBackButton", "click StartButton");
+        Assert.Null(GameObject.Find("InstructionsPanel"));
+        Assert.NotNull(GameObject.Find("LevelSelectPanel"));
+
+        Do("click MacbethButton", "wait 2.5");
+        Assert.Equal("MacbethVR", SceneManager.GetActiveScene().name);
+        Assert.Null(GameObject.Find("StartButton"));
+        Assert.Equal("GameMusic", AudioManager.instance.musicSource.clip.name);
+        Assert.True(AudioManager.instance.musicSource.isPlaying);
+    }
+
+    [Fact]
+    public void CapuletLoadsAndQuitEndsTheProgram()
+    {
+        Start("MainMenuVR");
+        Do("click StartButton", "click CapuletButton");
+        Assert.Equal("CapuletVR", SceneManager.GetActiveScene().name);
+        Assert.NotNull(GameObject.Find("Capulet"));
+        Do("click MenuButton", "click QuitButton");
+        Assert.Equal("MainMenuVR", SceneManager.GetActiveScene().name);
+        Assert.True(Engine.QuitRequested);
+    }
+
+    [Fact]
+    public void SlidersSyncFromTheMixerAndMoveIt()
+    {
+        Start("MainMenuVR");
+        AudioMixer mixer = AudioManager.instance.masterMixer;
+        mixer.SetFloat("MusicVolume", 20f * Mathf.Log10(0.3f));
+        Do("click SettingsButton");
+        Assert.Equal(0.75f, Find<UnityEngine.UI.Slider>("MasterVolumeSlider").value, 3);
+        Assert.Equal(0.3f, Find<UnityEngine.UI.Slider>("MusicVolumeSlider").value, 3);
+
+        Do("slide SFXVolumeSlider 0.5");
+        Assert.True(mixer.GetFloat("SFXVolume", out float db));
+        Assert.Equal(20f * Mathf.Log10(0.5f), db, 3);
+        Do("click SettingsBackButton");
+        Assert.Null(GameObject.Find("SettingsPanel"));
+    }
+
+    [Fact]
+    public void SettingsPanelTogglesInGame()
+    {
+        Start("CapuletVR");
+        Do("click SettingsButton");
+        Assert.Equal(0.6f, Find<UnityEngine.UI.Slider>("MusicVolumeSlider").value, 3);
+        Do("click SettingsButton");
+        Assert.Null(GameObject.Find("SettingsPanel"));
+    }
+
+    [Fact]
+    public void CustomCursorIsSetAtSceneStartAndCanBeReset()
+    {
+        Start("MainMenuVR");
+        Assert.Equal("Dagger", Cursor.currentTexture.name);
+        Object.FindFirstObjectByType<CursorManager>().ResetCursor();
+        Assert.Null(Cursor.currentTexture);
+    }
+}
