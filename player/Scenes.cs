@@ -117,6 +117,7 @@ public static class Scenes
         var emotionSlider = emotion.AddComponent<EmotionalStateSlider>();
         emotionSlider.emotionalStateSlider = emotion.GetComponent<Slider>();
         GameObject skip = Text("SkipPrompt", canvas, "Press any key to skip").gameObject;
+        skip.SetActive(false);
 
         CanvasGroup response = Panel("DialogueResponse", canvas);
         TMP_Text responseText = Text("DialogueText", response.transform, "");
