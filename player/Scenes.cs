@@ -6,7 +6,6 @@ using SpeechBubble;
 using TMPro;
 using UnityEditor.Events;
 using UnityEngine;
-using UnityEngine.AI;
 using UnityEngine.Audio;
 using UnityEngine.Events;
 using UnityEngine.InputSystem;
@@ -92,9 +91,14 @@ public static class Scenes
 
         // --- Character ---
         GameObject character = Character(characterName, camera.transform, finalPoint);
-        var pacing = character.GetComponent<PacingController>();
-        pacing.patrolPoints = new[] { Point("PatrolPointA", new Vector3(-2f, 0f, -1.5f)), Point("PatrolPointB", new Vector3(2f, 0f, -1.5f)) };
-        character.transform.position = characterName == "Macbeth" ? pacing.patrolPoints[0].position : finalPoint.position;
+        character.transform.position = finalPoint.position;
+        if (characterName == "Macbeth")
+        {
+            // Only Macbeth paces through the opening cinematic.
+            var pacing = character.AddComponent<PacingController>();
+            pacing.patrolPoints = new[] { Point("PatrolPointA", new Vector3(-2f, 0f, -1.5f)), Point("PatrolPointB", new Vector3(2f, 0f, -1.5f)) };
+            character.transform.position = pacing.patrolPoints[0].position;
+        }
         character.transform.rotation = Quaternion.LookRotation(new Vector3(0f, 0f, 1f));
         var swoop = camera.AddComponent<CameraSwoopController>();
         swoop.startPoint = swoopStart;
@@ -123,6 +127,7 @@ public static class Scenes
         TMP_Text responseText = Text("DialogueText", response.transform, "");
         var resizer = response.gameObject.AddComponent<TextBackgroundResizer>();
         resizer.BGPanel = (RectTransform)response.transform;
+        resizer.BGPanel.sizeDelta = new Vector2(800f, 80f);
         resizer.TextComponent = responseText;
         resizer.AdjustCanvasSizeToLines = true;
         GameObject transcription = Ui("UserTranscription", canvas);
@@ -275,8 +280,6 @@ public static class Scenes
 
         var animator = character.AddComponent<Animator>();
         animator.runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("Animation/CharacterController");
-        character.AddComponent<NavMeshAgent>();
-        character.AddComponent<PacingController>();
         var grounding = character.AddComponent<FootGroundingSystem>();
         Set(grounding, "animator", animator);
         Set(grounding, "anchorOrigin", anchor);
