@@ -33,6 +33,18 @@ public abstract class GameTest : EngineTest
         }
     }
 
+    /// <summary>Steps frames in real time until the condition holds (the server answers on its own threads).</summary>
+    protected static void RunUntil(System.Func<bool> condition, float realSeconds = 10f)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!condition() && clock.Elapsed.TotalSeconds < realSeconds)
+        {
+            Engine.Step(1f / 60f);
+            System.Threading.Thread.Sleep(2);
+        }
+        Xunit.Assert.True(condition(), "timed out");
+    }
+
     protected static T Find<T>(string name) where T : Component => GameObject.Find(name)?.GetComponent<T>();
 
     public override void Dispose()

@@ -241,6 +241,7 @@ public class Transcriber : MonoBehaviour
                 Debug.LogError($"Server Error (ASR+LLM Request): {request.error} (Code: {request.responseCode}) {request.url}");
                 if (displayText != null) displayText.text = "Error connecting to server: " + request.error;
                 demoManagerRef?.SetThinkingIndicator(false);
+                demoManagerRef?.vivLiteAnimator?.TriggerNeutralAnimation();
             }
             else
             {
