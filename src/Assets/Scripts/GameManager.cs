@@ -170,6 +170,7 @@ public class GameManager : MonoBehaviour
 
         // Activate all the player-facing UI and interaction components.
         emotionSliderObject.SetActive(true);
+        reportButton.gameObject.SetActive(true);
         dialogueResponseText.gameObject.SetActive(true);
         userTranscriptionText.gameObject.SetActive(true);
         quitButton.SetActive(true);
