@@ -107,7 +107,9 @@ namespace UnityEngine.Networking
                     }
                     else content.Add(part, section.sectionName);
                 }
-                using (HttpResponseMessage response = await client.PostAsync(new Uri(url), content).ConfigureAwait(false))
+                var message = new HttpRequestMessage(HttpMethod.Post, new Uri(url)) { Content = content };
+                message.Headers.ConnectionClose = true;
+                using (HttpResponseMessage response = await client.SendAsync(message).ConfigureAwait(false))
                 {
                     responseCode = (long)response.StatusCode;
                     downloadHandler.text = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
