@@ -56,12 +56,6 @@ namespace UnityEngine
         public AnimationClip clip { get; internal set; }
     }
 
-    public struct AnimatorStateInfo
-    {
-        internal string stateName;
-        public bool IsName(string name) => stateName == name;
-    }
-
     public enum HumanBodyBones
     {
         Hips, LeftUpperLeg, RightUpperLeg, LeftLowerLeg, RightLowerLeg, LeftFoot, RightFoot, LeftToes, RightToes, Neck, Head
@@ -72,7 +66,6 @@ namespace UnityEngine
         private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         private readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         private readonly HashSet<string> triggers = new HashSet<string>();
-        private string currentState = "";
         private AnimationClip currentClip;
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
@@ -83,7 +76,6 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => bools[name] = value;
         public bool GetBool(string name) => bools.TryGetValue(name, out bool v) && v;
         public void SetFloat(string name, float value) => floats[name] = value;
-        public float GetFloat(string name) => floats.TryGetValue(name, out float v) ? v : 0f;
 
         /// <summary>Evaluates the animator; the placeholder clips carry no motion to apply.</summary>
         public void Update(float deltaTime) { }
@@ -96,11 +88,8 @@ namespace UnityEngine
                 Debug.LogWarning($"Animator.GotoState: State could not be found: {stateName}");
                 return;
             }
-            currentState = stateName;
             currentClip = runtimeAnimatorController.ClipFor(state.motion);
         }
-
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { stateName = currentState };
 
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) =>
             currentClip == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo { clip = currentClip } };

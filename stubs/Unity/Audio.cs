@@ -45,7 +45,6 @@ namespace UnityEngine
         public bool loop { get; set; }
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
-        public AudioClip lastOneShot { get; private set; }
 
         public bool isPlaying => playing && clip != null && (loop || Time.time - startedAt < clip.length / Math.Max(pitch, 0.01f));
 
@@ -57,7 +56,8 @@ namespace UnityEngine
 
         public void Stop() => playing = false;
 
-        public void PlayOneShot(AudioClip clip) => lastOneShot = clip;
+        /// <summary>Plays the clip once over whatever plays; nothing of it stays on the source.</summary>
+        public void PlayOneShot(AudioClip clip) { }
     }
 
     public static class Microphone

@@ -406,7 +406,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
-        public GameObject[] GetRootGameObjects() => Engine.sceneObjects.Where(go => go.transform.parent == null && !go.keptOnLoad).ToArray();
     }
 
     public static class SceneManager

@@ -23,18 +23,7 @@ namespace UnityEngine
             if (go != null) go.transform.root.gameObject.keptOnLoad = true;
         }
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            if (original is GameObject go) return (T)(Object)Engine.Clone(go, parent);
-            if (original is Component c)
-            {
-                GameObject clone = Engine.Clone(c.gameObject, parent);
-                return (T)(Object)clone.GetComponent(c.GetType());
-            }
-            throw new ArgumentException("Instantiate takes a GameObject or a Component");
-        }
-
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null);
+        public static GameObject Instantiate(GameObject original, Transform parent) => Engine.Clone(original, parent);
 
         public static T FindFirstObjectByType<T>() where T : Object => Engine.LiveComponents<T>().FirstOrDefault();
 
@@ -193,8 +182,6 @@ namespace UnityEngine
                 if (gameObject != null) Engine.Refresh(gameObject);
             }
         }
-
-        public bool isActiveAndEnabled => enabledValue && gameObject.activeInHierarchy;
 
         internal override void ResetForClone()
         {

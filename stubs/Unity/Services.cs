@@ -86,10 +86,7 @@ namespace UnityEngine.InputSystem
     /// <summary>Sends each fired action to its GameObject as the message On&lt;Action&gt;(InputValue).</summary>
     public class PlayerInput : MonoBehaviour { }
 
-    public class InputValue
-    {
-        public bool isPressed { get; internal set; } = true;
-    }
+    public class InputValue { }
 }
 
 namespace OggVorbis

@@ -152,8 +152,6 @@ namespace TMPro
 
     public struct TMP_CharacterInfo
     {
-        public char character;
-        public int lineNumber;
         public TMP_Vertex vertex_TL;
         public TMP_Vertex vertex_BL;
     }
@@ -161,7 +159,6 @@ namespace TMPro
     public class TMP_TextInfo
     {
         public int characterCount;
-        public int lineCount;
         public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[0];
     }
 
@@ -197,15 +194,12 @@ namespace TMPro
                 }
                 chars[i] = new TMP_CharacterInfo
                 {
-                    character = c,
-                    lineNumber = line,
                     vertex_TL = new TMP_Vertex { position = new Vector3(x - glyph, -line * lineHeight, 0f) },
                     vertex_BL = new TMP_Vertex { position = new Vector3(x - glyph, -line * lineHeight - fontSize, 0f) }
                 };
             }
             textInfo.characterInfo = chars;
             textInfo.characterCount = chars.Length;
-            textInfo.lineCount = chars.Length == 0 ? 0 : line + 1;
         }
     }
 
