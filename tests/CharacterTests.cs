@@ -59,6 +59,17 @@ public class CharacterTests : GameTest
     }
 
     [Fact]
+    public void ABeliefTurningFalsePlaysItsTrueToFalseReceive()
+    {
+        Start("CapuletVR");
+        Do("select ViolenceDropdown 1", "select DramaticDropdown 1", "click SendButton");
+        Assert.False(Object.FindFirstObjectByType<VivLiteCharacterState>().BelievesPlayerSincere);
+        Assert.Equal("Receive_BelievesPlayerSincere_Fades", Clip);
+        Do("wait 1.5");
+        Assert.Equal("Response_Positive", Clip);
+    }
+
+    [Fact]
     public void DriftCorrectionReturnsToTheAnchorFacingTheCamera()
     {
         Start("CapuletVR");
