@@ -106,13 +106,11 @@ namespace UnityEngine
 
     public static class JsonUtility
     {
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-
-        public static object FromJson(string json, Type type)
+        public static T FromJson<T>(string json)
         {
-            object target = Activator.CreateInstance(type, true);
+            object target = Activator.CreateInstance(typeof(T), true);
             Populate(JObject.Parse(json), target);
-            return target;
+            return (T)target;
         }
 
         internal static void Populate(JObject json, object target)

@@ -151,7 +151,6 @@ namespace UnityEngine
 
         internal static IEnumerable<T> LiveComponents<T>() where T : Object
         {
-            if (typeof(ScriptableObject).IsAssignableFrom(typeof(T))) return Resources.cache.Values.OfType<T>();
             return sceneObjects.Where(go => go.activeInHierarchy).SelectMany(go => go.components).Where(c => !c.destroyed).OfType<T>();
         }
 
