@@ -7,7 +7,11 @@ using Xunit;
 /// <summary>Each test starts the engine stand-in from nothing, as a fresh run of the game would.</summary>
 public abstract class EngineTest : IDisposable
 {
-    protected EngineTest() => Engine.Reset();
+    protected EngineTest()
+    {
+        Engine.Reset();
+        Transcriber.SessionID = null;
+    }
 
     public virtual void Dispose() => Engine.Reset();
 }

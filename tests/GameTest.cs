@@ -42,7 +42,7 @@ public abstract class GameTest : EngineTest
             Engine.Step(1f / 60f);
             System.Threading.Thread.Sleep(2);
         }
-        Xunit.Assert.True(condition(), "timed out");
+        Xunit.Assert.True(condition(), "timed out; the screen shows:\n" + ScreenText.Describe());
     }
 
     protected static T Find<T>(string name) where T : Component => GameObject.Find(name)?.GetComponent<T>();
