@@ -48,7 +48,7 @@ namespace UnityEngine
             try
             {
                 GameObject prefab = build();
-                foreach (Transform t in AllTransforms(prefab.transform)) { t.gameObject.isAsset = true; sceneObjects.Remove(t.gameObject); }
+                foreach (Transform t in AllTransforms(prefab.transform)) t.gameObject.isAsset = true;
                 return prefab;
             }
             finally { buildingAsset = false; }
@@ -172,7 +172,7 @@ namespace UnityEngine
                 GameObject go = t.gameObject;
                 foreach (Behaviour b in go.components.OfType<Behaviour>().ToArray())
                 {
-                    if (b.destroyed || go.isAsset) continue;
+                    if (b.destroyed) continue;
                     bool active = go.activeInHierarchy;
                     if (active && !b.awoken)
                     {
