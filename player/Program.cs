@@ -38,11 +38,11 @@ public static class Program
         float waitUntil = 0f;
         while (!Engine.QuitRequested)
         {
+            Engine.Step(FrameTime);
             if (Time.time >= waitUntil && lines.TryTake(out string command))
             {
                 waitUntil = Run(command.Trim());
             }
-            Engine.Step(FrameTime);
             int ahead = (int)(Time.time * 1000f - clock.ElapsedMilliseconds);
             if (ahead > 0) Thread.Sleep(ahead);
         }

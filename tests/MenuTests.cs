@@ -71,4 +71,16 @@ public class MenuTests : GameTest
         Object.FindFirstObjectByType<CursorManager>().ResetCursor();
         Assert.Null(Cursor.currentTexture);
     }
+
+    [Fact]
+    public void PipedCommandsWaitForTheFirstFrame()
+    {
+        var screen = new System.IO.StringWriter();
+        System.IO.TextWriter console = System.Console.Out;
+        System.Console.SetIn(new System.IO.StringReader("click StartButton\nclick MacbethButton\nshow\nquit\n"));
+        System.Console.SetOut(screen);
+        try { Program.Main(new string[0]); }
+        finally { System.Console.SetOut(console); }
+        Assert.Contains("Scene: MacbethVR\n", screen.ToString());
+    }
 }
