@@ -46,11 +46,13 @@ public class VivLiteAutoTester : MonoBehaviour
         DiscoverData();
         InitializeMetrics();
         hypothesisResultsLog.Clear();
+        traitImpacts.Clear();
 
         yield return StartCoroutine(PassA_Baseline());
         yield return StartCoroutine(PassB_StanceSensitivity());
         yield return StartCoroutine(PassC_TraitInfluence());
         yield return StartCoroutine(PassD_Robustness());
+        InjectTraits(new List<Trait>(allTraits)); // Passes C and D swapped the character's traits; give it its own back
 
         if (designHypotheses.Count > 0)
             yield return StartCoroutine(PassE_HypothesisVerification());

@@ -1,3 +1,4 @@
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -53,5 +54,8 @@ public class PlayerTests : GameTest
         Assert.Contains("CONFIRMED</color> | <b>ListenBeatsProvoke</b>", health);
         Assert.Contains("antagonize", health);
         Assert.Contains(log, l => l.Contains("=== SUITE COMPLETE ==="));
+        Assert.Equal(new[] { "Impulsive", "Authoritarian" }, Object.FindFirstObjectByType<VivLiteCharacterState>().definingTraits.Select(t => t.traitName));
+        Do("menu DesignTools Run Full Suite", "wait 10");
+        Assert.Equal(health, log.FindLast(l => l.Contains("VIVLITE HEALTH & DESIGN REPORT")));
     }
 }
