@@ -273,7 +273,7 @@ public static class Scenes
             Transform upper = Bone(side + "UpperLeg", hips, new Vector3(side == "Left" ? -0.1f : 0.1f, 0f, 0f));
             Transform lower = Bone(side + "LowerLeg", upper, new Vector3(0f, -0.45f, 0f));
             Transform foot = Bone(side + "Foot", lower, new Vector3(0f, -0.4f, 0f));
-            Bone(side + "Toes", foot, new Vector3(0f, -0.1f, 0.12f));
+            Bone(side + "Toes", foot, new Vector3(0f, -0.05f, 0.12f));
         }
         Transform neck = Bone("Neck", Bone("Spine", hips, new Vector3(0f, 0.3f, 0f)), new Vector3(0f, 0.25f, 0f));
         Bone("Head", neck, new Vector3(0f, 0.15f, 0f));

@@ -78,6 +78,7 @@ public class CharacterTests : GameTest
         capulet.rotation = Quaternion.Euler(0f, 120f, 0f);
         Do("wait 9");
         Assert.True(new Vector2(capulet.position.x, capulet.position.z).magnitude < 0.05f, $"at {capulet.position}");
+        Assert.InRange(capulet.position.y, -0.1f, 0f);
         Assert.True(Vector3.Dot(capulet.forward, new Vector3(0f, 0f, 1f)) > 0.99f);
     }
 
@@ -98,7 +99,17 @@ public class CharacterTests : GameTest
         grounding.SetToeBaseGrounding(false);
         grounding.SetEnabled(false, true);
         Engine.Run(1f);
-        Assert.Equal(0.05f, Bone(HumanBodyBones.RightFoot).position.y, 2);
+        Transform foot = Bone(HumanBodyBones.RightFoot);
+        Assert.Equal(0.05f, foot.position.y, 2);
+        float planted = foot.position.x;
+        for (int frame = 0; frame < 60; frame++) { foot.position += new Vector3(0.0005f, 0f, 0f); Engine.Step(1f / 60f); }
+        Assert.Equal(planted, foot.position.x, 2);
+
+        grounding.SetToeBaseGrounding(true);
+        grounding.SetEnabled(true, true);
+        grounding.SetGroundHeight(0.5f);
+        Engine.Run(2f);
+        Assert.InRange(Bone(HumanBodyBones.Hips).position.y, 1.2f, 1.5f);
     }
 
     [Fact]

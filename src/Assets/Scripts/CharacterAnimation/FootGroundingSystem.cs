@@ -48,6 +48,9 @@ namespace CharacterAnimation
         [Tooltip("Maximum distance foot can be corrected (prevents teleporting)")]
         [SerializeField] private float maxFootCorrection = 0.3f;
 
+        [Tooltip("Foot speed (m/s) above which the foot is stepping, not sliding, and is not held to its planted spot")]
+        [SerializeField] private float footReleaseSpeed = 0.05f;
+
         [Header("Foot Settings")]
         [Tooltip("Height offset for foot from ground")]
         [SerializeField] private float footHeightOffset = 0.05f;
@@ -120,7 +123,7 @@ namespace CharacterAnimation
             CacheBoneTransforms();
             FindToeBasesInHierarchy();
             
-            if (hips != null) originalHipsPos = hips.position;
+            if (hips != null) originalHipsPos = hips.position - transform.position; // relative to the object, which grounding and drift correction move
             if (leftFoot != null) { leftFootLastPos = leftFoot.position; leftFootPlantedPos = leftFoot.position; }
             if (rightFoot != null) { rightFootLastPos = rightFoot.position; rightFootPlantedPos = rightFoot.position; }
             
@@ -332,7 +335,7 @@ namespace CharacterAnimation
             currentBodyOffset = Mathf.Lerp(currentBodyOffset, targetBodyOffset, Time.deltaTime * bodyAdjustSpeed);
 
             Vector3 pos = hips.position;
-            pos.y = originalHipsPos.y - currentBodyOffset;
+            pos.y = transform.position.y + originalHipsPos.y - currentBodyOffset;
             hips.position = pos;
         }
 
@@ -362,16 +365,21 @@ namespace CharacterAnimation
 
             float groundY = GetGroundHeightAtPosition(currentPos);
 
-            plantedPos = new Vector3(
-                currentPos.x,
-                groundY + footHeightOffset,
-                currentPos.z
-            );
-            isPlanted = true;
+            // A planted foot keeps its spot; one moving faster than a slide is stepping and plants anew where it is
+            isPlanted = isPlanted && xzSpeed <= footReleaseSpeed;
+            if (!isPlanted)
+            {
+                plantedPos = new Vector3(
+                    currentPos.x,
+                    groundY + footHeightOffset,
+                    currentPos.z
+                );
+                isPlanted = true;
+            }
 
             Vector3 delta = plantedPos - currentPos;
             delta.y = 0;
-            delta = delta.normalized * maxFootCorrection;
+            delta = Vector3.ClampMagnitude(delta, maxFootCorrection);
 
             Vector3 newPos = Vector3.Lerp(currentPos, currentPos + delta, Time.deltaTime * footPlantSpeed);
             newPos.y = Mathf.Lerp(currentPos.y, groundY + footHeightOffset, Time.deltaTime * footPlantSpeed);
