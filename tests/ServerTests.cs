@@ -85,6 +85,20 @@ public class ServerTests : GameTest
     }
 
     [Fact]
+    public void TheLocalEndpointToggleChoosesWhereSpeechIsTranscribed()
+    {
+        Serve("stay-thy-blade", "{\"user_statement\": \"Hello.\"}");
+        Resources.Load<SecretsConfig>("Secrets/Secrets").transcribeEndpoint = "http://127.0.0.1:1/transcribe";
+        Start("CapuletVR");
+        Speak();
+        RunUntil(() => Text("TranscriptionText") == "Hello.");
+        UnityEngine.Object.FindFirstObjectByType<Transcriber>().useLocalEndpoint = false;
+        Do("wait 3");
+        Speak();
+        RunUntil(() => Text("TranscriptionText").StartsWith("Error connecting to server: Cannot connect"));
+    }
+
+    [Fact]
     public void AdviceOnAnUnreachableServerSaysSo()
     {
         Start("CapuletVR");

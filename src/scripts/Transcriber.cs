@@ -226,7 +226,7 @@ public class Transcriber : MonoBehaviour
         };
 
         List<UnityWebRequest> requests = new List<UnityWebRequest>();
-        UnityWebRequest transcribeRequest = UnityWebRequest.Post(transcribeEndpoint, formData);
+        UnityWebRequest transcribeRequest = UnityWebRequest.Post(useLocalEndpoint ? localEndpoint : transcribeEndpoint, formData);
         UnityWebRequest analysisRequest = UnityWebRequest.Post(analysisEndpoint, formData);
         requests.Add(transcribeRequest);
         requests.Add(analysisRequest);
