@@ -34,11 +34,11 @@ public class VivLiteCharacterState : MonoBehaviour
     public bool FeelsThreatened { get; private set; } = false;
     public bool IsConflicted { get; private set; } = false;
 
-    [Header("Terminal State")]
+    [field: Header("Terminal State")]
     public bool HasReachedTerminalState { get; private set; } = false;
     public TerminalStateType ReachedTerminalState { get; private set; }
 
-    [Header("Output")]
+    [field: Header("Output")]
     public string LastDeterminedReactionTrigger { get; private set; } = string.Empty; 
     public string LastReactionJustification { get; private set; } = string.Empty;
 
