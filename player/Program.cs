@@ -61,7 +61,9 @@ public static class Program
         switch (verb)
         {
             case "key":
-                Engine.PressKey(name.ToLowerInvariant() == "any" ? KeyCode.Return : Enum.Parse<KeyCode>(name, true));
+                if (name.ToLowerInvariant() == "any") Engine.PressKey(KeyCode.Return);
+                else if (Enum.TryParse(name, true, out KeyCode key)) Engine.PressKey(key);
+                else Console.WriteLine($"> No key named '{name}'");
                 break;
             case "click":
                 Button button = Find<Button>(name);
@@ -74,11 +76,13 @@ public static class Program
                 break;
             case "select":
                 TMP_Dropdown dropdown = Find<TMP_Dropdown>(name);
-                if (dropdown != null) dropdown.value = int.Parse(rest);
+                if (dropdown != null && int.TryParse(rest, out int option)) dropdown.value = option;
+                else if (dropdown != null) Console.WriteLine($"> '{rest}' is not an option number");
                 break;
             case "slide":
                 Slider slider = Find<Slider>(name);
-                if (slider != null) slider.value = float.Parse(rest, CultureInfo.InvariantCulture);
+                if (slider != null && float.TryParse(rest, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float value)) slider.value = value;
+                else if (slider != null) Console.WriteLine($"> '{rest}' is not a number");
                 break;
             case "action":
                 PlayerInput input = UnityEngine.Object.FindFirstObjectByType<PlayerInput>();
@@ -89,7 +93,9 @@ public static class Program
                 RunContextMenu(name, rest);
                 break;
             case "wait":
-                return Time.time + float.Parse(name, CultureInfo.InvariantCulture);
+                if (float.TryParse(name, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float seconds)) return Time.time + seconds;
+                Console.WriteLine($"> '{name}' is not a number of seconds");
+                break;
             case "show":
                 Console.Write(ScreenText.Describe());
                 break;

@@ -83,4 +83,18 @@ public class MenuTests : GameTest
         finally { System.Console.SetOut(console); }
         Assert.Contains("Scene: MacbethVR\n", screen.ToString());
     }
+
+    [Fact]
+    public void MistypedKeysAndNumbersAreReportedAndPlayGoesOn()
+    {
+        Start("CapuletVR");
+        var screen = new System.IO.StringWriter();
+        System.IO.TextWriter console = System.Console.Out;
+        System.Console.SetOut(screen);
+        try { Do("key Foo", "wait", "select ViolenceDropdown", "click SettingsButton", "slide MusicVolumeSlider loud", "select ViolenceDropdown 2"); }
+        finally { System.Console.SetOut(console); }
+        foreach (string said in new[] { "> No key named 'Foo'\n", "> '' is not a number of seconds\n", "> '' is not an option number\n", "> 'loud' is not a number\n" })
+            Assert.Contains(said, screen.ToString());
+        Assert.Equal(2, Find<TMPro.TMP_Dropdown>("ViolenceDropdown").value);
+    }
 }
