@@ -366,8 +366,7 @@ namespace CharacterAnimation
             float groundY = GetGroundHeightAtPosition(currentPos);
 
             // A planted foot keeps its spot; one moving faster than a slide is stepping and plants anew where it is
-            isPlanted = isPlanted && xzSpeed <= footReleaseSpeed;
-            if (!isPlanted)
+            if (!isPlanted || xzSpeed > footReleaseSpeed)
             {
                 plantedPos = new Vector3(
                     currentPos.x,
