@@ -45,7 +45,7 @@ public class DecisionMaker : MonoBehaviour
         return (vOutcome, dOutcome);
     }
 
-    private StrategyOutcome EvaluateStrategy(string strategyName, float currentEmotionalState, VivLiteCharacterState characterState)
+    private StrategyOutcome EvaluateStrategy(string strategyName, float impactMultiplier, VivLiteCharacterState characterState)
     {
         if (string.IsNullOrEmpty(strategyName) || strategyName == "none_detected")
         {
@@ -85,8 +85,6 @@ public class DecisionMaker : MonoBehaviour
             return StrategyOutcome.NONE_DETECTED;
         }
 
-        // --- CONSOLIDATED LOGIC START ---
-
         // 2. Get the Modifier from the Stance (The "Mood" bias)
         float stanceBias = 0f;
         if (characterState.CurrentStance != null)
@@ -102,7 +100,7 @@ public class DecisionMaker : MonoBehaviour
 
         // 4. Check the Score (Emotional State)
         // Macbeth's score must be LOWER than the adjusted threshold to succeed.
-        bool metThresholdRequirement = currentEmotionalState < adjustedThreshold;
+        bool metThresholdRequirement = impactMultiplier < adjustedThreshold;
 
         // 5. Check Hard Logical Requirements (The "Possible Things" check)
         // This ensures, e.g., they can't "Promise Peace" if they don't believe names are important.
@@ -113,10 +111,8 @@ public class DecisionMaker : MonoBehaviour
                   $"Stance: '{characterState.CurrentStance?.stanceName}' | " +
                   $"Mod: {stanceBias:F2} | " +
                   $"Threshold: {baseThreshold:F2} -> {adjustedThreshold:F2} | " +
-                  $"Check: {currentEmotionalState:F2} < {adjustedThreshold:F2} = {metThresholdRequirement} | " +
+                  $"Check: {impactMultiplier:F2} < {adjustedThreshold:F2} = {metThresholdRequirement} | " +
                   $"Assumptions: {metAssumptionRequirements}");
-
-        // --- CONSOLIDATED LOGIC END ---
 
         // 6. Determine Final Result
         if (!metThresholdRequirement || !metAssumptionRequirements)
@@ -192,8 +188,6 @@ public class DecisionMaker : MonoBehaviour
         }
 
         // Ensure the value stays within [0, 1] range
-        float clampedState = Mathf.Clamp01(nextState);
-
-        return clampedState;
+        return Mathf.Clamp01(nextState);
     }
 }
