@@ -229,7 +229,7 @@ public class VivLiteAutoTester : MonoBehaviour
 
         float emoBefore = targetCharacter.currentEmotionalState;
         var result = decisionMaker.DetermineOutcome(output, targetCharacter);
-        StrategyOutcome outcome = isViolence ? result.Item1 : result.Item2;
+        StrategyOutcome outcome = isViolence ? result.VPOutcome : result.DSOutcome;
         float emoAfter = targetCharacter.currentEmotionalState;
         lastDelta = emoAfter - emoBefore;
 

@@ -163,7 +163,7 @@ public class FileLogger : MonoBehaviour
             return;
         }
 
-        string formattedMessage = $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} [{type.ToString()}] {logString}";
+        string formattedMessage = $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} [{type}] {logString}";
         logWriter.WriteLine(formattedMessage);
 
         if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)

@@ -96,7 +96,7 @@ public class IntrospectionUIManager : MonoBehaviour
                 // Calculate the bubble's position offset around the anchor.
                 float angle = i * angleIncrement * Mathf.Deg2Rad;
                 Vector2 offset = new Vector2(Mathf.Cos(angle) * layoutRadius * aspectRatio, Mathf.Sin(angle) * layoutRadius);
-                bubbleRect.position = (Vector3)((Vector2)screenPos + offset);
+                bubbleRect.position = (Vector2)screenPos + offset;
 
                 // Initialize and animate the bubble
                 SpeechBubble_TMP speechBubble = newThoughtObject.GetComponent<SpeechBubble_TMP>();

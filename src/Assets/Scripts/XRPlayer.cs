@@ -34,9 +34,8 @@ public class XRPlayer : MonoBehaviour
             // Update a world-space TMP_Text with a small stats panel if assigned
             if (player.statsText != null)
             {
-                string pd = $"Distance: {distanceToMacbeth:0.00}\n" +
-                            $"Gaze align: {gazeAlignment:0.00}";
-                player.statsText.text = pd;
+                player.statsText.text = $"Distance: {distanceToMacbeth:0.00}\n" +
+                                        $"Gaze align: {gazeAlignment:0.00}";
             }
         }
     }

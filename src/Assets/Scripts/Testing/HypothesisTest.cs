@@ -161,7 +161,7 @@ public partial class HeadlessTester : MonoBehaviour
     {
         float winRate = (float)results.Count(r => r.FinalOutcome == TerminalStateType.Calm) / results.Count;
         float turns = (float)results.Average(r => r.TurnsTaken);
-        float emo = (float)results.Average(r => r.FinalEmotionalState);
+        float emo = results.Average(r => r.FinalEmotionalState);
         return (winRate, turns, emo);
     }
     

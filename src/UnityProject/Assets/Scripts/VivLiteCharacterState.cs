@@ -638,7 +638,7 @@ public class VivLiteCharacterState : MonoBehaviour
     {
         string stanceName = _currentStance?.stanceName ?? "None";
         IEnumerable<string> assumptionStrings = assumptionGetters == null
-            ? (IEnumerable<string>)new List<string>()
+            ? new List<string>()
             : assumptionGetters.Keys.Select(key => $"{key}={GetAssumptionValue(key)}");
         Debug.Log($"{prefix}Stance={stanceName}, Emotion={currentEmotionalState:F2}, Assumptions=[{string.Join(", ", assumptionStrings)}], NextReaction={LastDeterminedReactionTrigger}", this);
     }
