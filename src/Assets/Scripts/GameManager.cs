@@ -58,10 +58,10 @@ public class GameManager : MonoBehaviour
 
         // 2. Deactivate all interactive UI initially to prevent accidental input
         emotionSliderObject.SetActive(false);
-        reportButton.gameObject.SetActive(false);
-        resetButton.gameObject.SetActive(false);
-        dialogueResponseText.gameObject.SetActive(false);
-        userTranscriptionText.gameObject.SetActive(false);
+        reportButton.SetActive(false);
+        resetButton.SetActive(false);
+        dialogueResponseText.SetActive(false);
+        userTranscriptionText.SetActive(false);
         transcriber.enabled = false;
         quitButton.SetActive(false);
         
@@ -170,9 +170,9 @@ public class GameManager : MonoBehaviour
 
         // Activate all the player-facing UI and interaction components.
         emotionSliderObject.SetActive(true);
-        reportButton.gameObject.SetActive(true);
-        dialogueResponseText.gameObject.SetActive(true);
-        userTranscriptionText.gameObject.SetActive(true);
+        reportButton.SetActive(true);
+        dialogueResponseText.SetActive(true);
+        userTranscriptionText.SetActive(true);
         quitButton.SetActive(true);
         transcriber.enabled = true;
 
