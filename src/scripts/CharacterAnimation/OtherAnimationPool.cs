@@ -27,7 +27,7 @@ namespace CharacterAnimation
         [SerializeField] private AnimationClip[] walkDefault;
 
         // Emotional State Only Mode
-        [Header("Walk - Arousal-based (if walkUsesArousalState is true)")]
+        [Header("Walk - Arousal-based (if walkUsesEmotionalState is true)")]
         [SerializeField] private AnimationClip[] walkAgitated;
         [SerializeField] private AnimationClip[] walkCalm;
 

@@ -22,7 +22,7 @@ namespace CharacterAnimation
         [Tooltip("Default animations (used when state flags are false)")]
         public AnimationClip[] defaultClips;
 
-        [Header("Arousal-based Animations (if useArousalState is true)")]
+        [Header("Arousal-based Animations (if useEmotionalState is true)")]
         public AnimationClip[] agitatedClips;
         public AnimationClip[] calmClips;
 

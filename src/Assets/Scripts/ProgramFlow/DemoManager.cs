@@ -338,7 +338,7 @@ public class DemoManager : MonoBehaviour
             EmotionalState = characterState.currentEmotionalState,
         };
 
-        // 2. Populate Strategies (Current Implementation)
+        // 2. Populate Strategies
         topicLog.Stance = characterState.CurrentStance?.stanceName ?? "None";
         topicLog.CoreBeliefs = characterState.GetCurrentAssumptionsSnapshot();
         topicLog.ReactionTrigger = characterState.LastDeterminedReactionTrigger;
