@@ -184,7 +184,7 @@ public class VivLiteAutoTester : MonoBehaviour
             {
                 if (seqIdx >= profile.interactionSequence.Count)
                 {
-                    if (profile.loopSequence) seqIdx = 0;
+                    if (profile.loopSequence && profile.interactionSequence.Count > 0) seqIdx = 0;
                     else break;
                 }
 

@@ -80,6 +80,17 @@ public class CharacterTests : GameTest
         Assert.True(new Vector2(capulet.position.x, capulet.position.z).magnitude < 0.05f, $"at {capulet.position}");
         Assert.InRange(capulet.position.y, -0.1f, 0f);
         Assert.True(Vector3.Dot(capulet.forward, new Vector3(0f, 0f, 1f)) > 0.99f);
+
+        var grounding = capulet.GetComponent<FootGroundingSystem>();
+        capulet.position = new Vector3(0.6f, 0f, -0.4f);
+        grounding.TriggerDriftCorrection(0.2f, 2f);
+        Engine.Run(0.5f);
+        Object.Destroy(GameObject.Find("FinalInteractionPoint"));
+        grounding.TriggerDriftCorrection(0.2f, 2f); // a new clip starts while the last is still correcting, with no anchor left
+        Engine.Run(0.2f);
+        Vector3 stopped = capulet.position;
+        Engine.Run(3f);
+        Assert.Equal(stopped.x, capulet.position.x, 3);
     }
 
     [Fact]

@@ -54,6 +54,16 @@ public class CinematicTests : GameTest
     }
 
     [Fact]
+    public void AnyKeyDuringTheFinalWalkStartsGameplayOnce()
+    {
+        Start("MacbethVR");
+        Engine.Run(33.2f);
+        Do("key any", "wait 3");
+        AssertAtEndState();
+        Assert.Single(log, l => l == "GameManager: Switching to Gameplay Mode.");
+    }
+
+    [Fact]
     public void CapuletStartsInGameplay()
     {
         Start("CapuletVR");

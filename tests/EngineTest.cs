@@ -11,6 +11,7 @@ public abstract class EngineTest : IDisposable
     {
         Engine.Reset();
         Transcriber.SessionID = null;
+        typeof(UGSInitializer).GetProperty(nameof(UGSInitializer.ServicesInitialized)).SetValue(null, false);
     }
 
     public virtual void Dispose() => Engine.Reset();

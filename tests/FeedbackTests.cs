@@ -21,6 +21,9 @@ public class FeedbackTests : GameTest
         Assert.StartsWith("Context:\nInteraction Snapshot at", Find<TMP_Text>("FeedbackContext").text);
         Assert.Contains("Emotion: 0.50, Stance: Neutral", Find<TMP_Text>("FeedbackContext").text);
 
+        var logger = UnityEngine.Object.FindFirstObjectByType<FileLogger>();
+        string session = logger.GetCurrentLogFilePath();
+        System.Threading.Thread.Sleep(1100); // a log file opened now would have a new timestamp
         Do("type FeedbackInput He would not listen to reason.", "click SubmitButton");
         string report = Reports().Except(before).Single();
         string json = File.ReadAllText(Path.Combine(report, "report.json"));
@@ -33,8 +36,21 @@ public class FeedbackTests : GameTest
         Directory.Delete(report, true);
 
         Debug.Log("After the report.");
-        var logger = UnityEngine.Object.FindFirstObjectByType<FileLogger>();
+        Assert.Equal(session, logger.GetCurrentLogFilePath());
         Assert.Contains("After the report.", logger.GetLastNLogLines(1));
+    }
+
+    [Fact]
+    public void ServicesInitializeWithTwoInitializersInTheBootScene()
+    {
+        Engine.Build(() =>
+        {
+            new GameObject("UGSInitializer").AddComponent<UGSInitializer>();
+            new GameObject("UGSInitializer").AddComponent<UGSInitializer>();
+        });
+        Engine.Step(1f / 60f);
+        Assert.True(UGSInitializer.ServicesInitialized);
+        Assert.Single(UnityEngine.Object.FindObjectsByType<UGSInitializer>(FindObjectsSortMode.None));
     }
 
     [Fact]

@@ -31,6 +31,9 @@ public class MenuTests : GameTest
         Do("click StartButton", "click CapuletButton");
         Assert.Equal("CapuletVR", SceneManager.GetActiveScene().name);
         Assert.NotNull(GameObject.Find("Capulet"));
+        Do("wait 1.5", "click MenuButton", "wait 2.5");
+        Assert.Equal(1f, AudioManager.instance.musicSource.volume, 3); // the game music's fade was cut short by the menu's
+        Do("click StartButton", "click CapuletButton");
         Do("click MenuButton", "click QuitButton");
         Assert.Equal("MainMenuVR", SceneManager.GetActiveScene().name);
         Assert.True(Engine.QuitRequested);

@@ -57,5 +57,11 @@ public class PlayerTests : GameTest
         Assert.Equal(new[] { "Impulsive", "Authoritarian" }, Object.FindFirstObjectByType<VivLiteCharacterState>().definingTraits.Select(t => t.traitName));
         Do("menu DesignTools Run Full Suite", "wait 10");
         Assert.Equal(health, log.FindLast(l => l.Contains("VIVLITE HEALTH & DESIGN REPORT")));
+
+        Resources.Load<HypothesisTest>("Testing/ListenBeatsProvoke").experimentalProfile = ScriptableObject.CreateInstance<PlayerProfile>(); // loops, with no interactions yet
+        log.Clear();
+        Do("menu DesignTools Run Active Hypothesis (A/B Test)", "menu DesignTools Run Full Suite", "wait 10");
+        Assert.Contains(log, l => l.Contains("HYPOTHESIS COMPARISON REPORT"));
+        Assert.Contains(log, l => l.Contains("=== SUITE COMPLETE ==="));
     }
 }

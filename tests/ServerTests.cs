@@ -85,6 +85,15 @@ public class ServerTests : GameTest
     }
 
     [Fact]
+    public void ASilentRecordingLeavesNothingToSend()
+    {
+        AudioClip muted = AudioClip.Create("Microphone", 16000, 1, 16000, false);
+        Assert.Null(Transcriber.TrimClip(muted));
+        muted.SetData(new[] { 0.2f }, 99);
+        Assert.Equal(100, Transcriber.TrimClip(muted).samples);
+    }
+
+    [Fact]
     public void TheLocalEndpointToggleChoosesWhereSpeechIsTranscribed()
     {
         Serve("stay-thy-blade", "{\"user_statement\": \"Hello.\"}");

@@ -82,6 +82,7 @@ public class TurnTests : GameTest
         Assert.Equal(TerminalStateType.Calm, Character.ReachedTerminalState);
         Assert.Equal("Capulet appears to have found a moment of peace...", Find<TMP_Text>("CalmEndingText").text);
         Assert.Equal(1f, Find<CanvasGroup>("CalmEnding").alpha);
+        Assert.False(Find<CanvasGroup>("AgitatedEnding").blocksRaycasts);
         Assert.Null(GameObject.Find("UserTranscription"));
 
         Do("click ResetButton", "wait 1");

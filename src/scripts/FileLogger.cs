@@ -52,7 +52,8 @@ public class FileLogger : MonoBehaviour
             Directory.CreateDirectory(logDirectory); // Ensures it exists
             
             string timestamp = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
-            logFilePath = Path.Combine(logDirectory, $"MacbethExperienceLog_{timestamp}.txt");
+            if (string.IsNullOrEmpty(logFilePath)) // A writer reopened after an attachment goes on with the session's file
+                logFilePath = Path.Combine(logDirectory, $"MacbethExperienceLog_{timestamp}.txt");
             
             logWriter = new StreamWriter(logFilePath, true);
             logWriter.AutoFlush = true; // Good for ensuring logs are written

@@ -280,9 +280,10 @@ public class Transcriber : MonoBehaviour
 
         int totalSamples = samples.Length;
         int startIndex = 0;
-        int endIndex = totalSamples - 1;
+        int endIndex = -1;
 
         for (int i = totalSamples - 1; i >= 0; i--) { if (samples[i] != 0f) { endIndex = i; break; } }
+        if (endIndex < 0) return null; // Nothing but silence was recorded
 
 
         int newSampleCount = endIndex - startIndex + 1;

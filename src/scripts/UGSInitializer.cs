@@ -19,11 +19,11 @@ public class UGSInitializer : MonoBehaviour
         {
             instance = this;
             DontDestroyOnLoad(gameObject);
-            if (FindObjectsByType<UGSInitializer>(FindObjectsSortMode.None).Length > 1)
+            foreach (UGSInitializer other in FindObjectsByType<UGSInitializer>(FindObjectsSortMode.None))
             {
-                Debug.LogWarning("Multiple UGSInitializer instances found. Destroying this duplicate.");
-                Destroy(gameObject);
-                return;
+                if (other == this) continue; // This one holds the singleton; the others are the duplicates
+                Debug.LogWarning("Multiple UGSInitializer instances found. Destroying the duplicate.");
+                Destroy(other.gameObject);
             }
             if (!ServicesInitialized)
             {

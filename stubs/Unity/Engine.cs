@@ -199,8 +199,7 @@ namespace UnityEngine
         internal static void Destroy(Object obj)
         {
             if (obj is null || obj.destroyed) return;
-            if (stepping) { if (!destroyQueue.Contains(obj)) destroyQueue.Add(obj); }
-            else DestroyNow(obj);
+            if (!destroyQueue.Contains(obj)) destroyQueue.Add(obj); // as in Unity, destruction waits for the end of the frame
         }
 
         private static void DestroyNow(Object obj)

@@ -55,6 +55,7 @@ public class AudioManager : MonoBehaviour
     public float initialSfxVolume = 0.8f;   
     
     private Coroutine _musicFadeCoroutine;
+    private float _musicVolume; // The music source's level before a fade, which the fade returns to
 
        void Awake()
     {
@@ -96,6 +97,10 @@ public class AudioManager : MonoBehaviour
         if (_musicFadeCoroutine != null)
         {
             StopCoroutine(_musicFadeCoroutine);
+        }
+        else
+        {
+            _musicVolume = musicSource.volume;
         }
         _musicFadeCoroutine = StartCoroutine(FadeAndSwitchMusic(newClip));
     }
@@ -213,12 +218,12 @@ public class AudioManager : MonoBehaviour
 
         while (timer < fadeDuration)
         {
-            musicSource.volume = Mathf.Lerp(0f, startVolume, timer / fadeDuration);
+            musicSource.volume = Mathf.Lerp(0f, _musicVolume, timer / fadeDuration);
             timer += Time.deltaTime;
             yield return null;
         }
 
-        musicSource.volume = startVolume;
+        musicSource.volume = _musicVolume;
         _musicFadeCoroutine = null;
     }
 }

@@ -108,7 +108,7 @@ public class GameManager : MonoBehaviour
         yield return new WaitForSeconds(cinematicDuration);
         
         // The cinematic has finished running its course. Now, add the final touches.
-        yield return StartCoroutine(FinalizeCinematicSequence());
+        yield return FinalizeCinematicSequence();
     }
 
     IEnumerator FinalizeCinematicSequence()
@@ -131,7 +131,7 @@ public class GameManager : MonoBehaviour
         if (macbethAnimator != null) macbethAnimator.SetFloat("Speed", 0);
 
         Transform lookTarget = cameraSwoopController.endPoint;
-        yield return StartCoroutine(TurnTowards(macbethObject.transform, lookTarget, 0.75f)); 
+        yield return TurnTowards(macbethObject.transform, lookTarget, 0.75f); 
 
         // Now, switch to gameplay mode.
         StartGameplay();

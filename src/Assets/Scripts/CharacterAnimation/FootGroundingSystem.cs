@@ -170,6 +170,7 @@ namespace CharacterAnimation
             }
 
             if (driftCorrectionRoutine != null) StopCoroutine(driftCorrectionRoutine);
+            isCorrectingDrift = false;
             driftCorrectionRoutine = StartCoroutine(DriftCorrectionCoroutine(fadeDuration, clipDuration));
         }
 

@@ -249,13 +249,13 @@ public class DialogueManager : MonoBehaviour
         {
             targetCanvasGroup = calmEndingCanvasGroup;
             targetTextElement = calmEndingText;
-            SetCanvasGroupState(agitatedEndingCanvasGroup, 0f, true);
+            SetCanvasGroupState(agitatedEndingCanvasGroup, 0f, false);
         }
         else if (endType == TerminalStateType.Agitated)
         {
             targetCanvasGroup = agitatedEndingCanvasGroup;
             targetTextElement = agitatedEndingText;
-            SetCanvasGroupState(calmEndingCanvasGroup, 0f, true);
+            SetCanvasGroupState(calmEndingCanvasGroup, 0f, false);
         }
 
         if (targetCanvasGroup != null && targetTextElement != null)

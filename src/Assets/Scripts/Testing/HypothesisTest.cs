@@ -89,7 +89,7 @@ public partial class HeadlessTester : MonoBehaviour
             {
                 if (sequenceIndex >= profile.interactionSequence.Count)
                 {
-                    if (profile.loopSequence) sequenceIndex = 0;
+                    if (profile.loopSequence && profile.interactionSequence.Count > 0) sequenceIndex = 0;
                     else break;
                 }
 
